@@ -130,7 +130,7 @@ namespace KNmPlfnaWCF
         {
             string stSQL = CommandText == "" ? "SELECT * FROM " + Tabla(ProviderName) : CommandText;
             List<object[]> Filas = Consultar(stSQL, Params ?? new object[0]);
-            if (Count >= 0 && Filas.Count > Count)
+            if (Count >= 0)
                 Filas = Filas.Take(Count).ToList();
             RecsOut = Filas.Count;
             return Texto(Filas);
