@@ -498,14 +498,16 @@ namespace KNmPlfnaBD
 
         #region Métodos Propios
         /// <summary>
-        /// Stores both values for later reconnects and replaces the channel without closing the old
-        /// one. Session state on the server, such as the login or the selected company, belongs to
-        /// the old channel.
+        /// Stores both values for later reconnects and aborts the old channel before replacing it,
+        /// as it may already be broken. Session state on the server, such as the login or the
+        /// selected company, belongs to the old channel and ends with it.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKNmPlfnaWCF>(valueA, valueB).Channel;
         }
 
