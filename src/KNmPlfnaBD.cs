@@ -11,7 +11,7 @@ namespace KNmPlfnaBD
     [ComVisible(true)]
     public interface IAppServerFacade
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStPuerto);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -47,8 +47,8 @@ namespace KNmPlfnaBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_stServidor;
+        private string g_stPuerto;
 
         #region Conexiones Internas
 
@@ -59,7 +59,7 @@ namespace KNmPlfnaBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_stServidor, g_stPuerto);
 
             // Only a return of 1 counts as a failed login here. Any other return value, including
             // the 0 that ProgramLogin gives back on a communication error or timeout, lets the
@@ -502,13 +502,13 @@ namespace KNmPlfnaBD
         /// as it may already be broken. Session state on the server, such as the login or the
         /// selected company, belongs to the old channel and ends with it.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_stServidor = pStServidor;
+            g_stPuerto = pStPuerto;
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<IKNmPlfnaWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmPlfnaWCF>(pStServidor, pStPuerto).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e) { }

@@ -14,15 +14,15 @@ namespace KactusDiscovery
         public T Channel { get; private set; }
 
         /// <summary>
-        /// valueA is the application server's host, valueB its port. The service is reached at
-        /// net.tcp://HOST:PORT/NAME, NAME being the contract's name less its leading I, over a
+        /// pStServidor is the application server's host, pStPuerto its port. The service is reached
+        /// at net.tcp://HOST:PORT/NAME, NAME being the contract's name less its leading I, over a
         /// sessionful NetTcpBinding without security.
         /// </summary>
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string pStServidor, string pStPuerto)
         {
             string stServicio = typeof(T).Name.Substring(1);
 
-            EndpointAddress Direccion = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + stServicio);
+            EndpointAddress Direccion = new EndpointAddress("net.tcp://" + pStServidor + ":" + pStPuerto + "/" + stServicio);
 
             ChannelFactory<T> Fabrica = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), Direccion);
 
