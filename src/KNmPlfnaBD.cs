@@ -411,9 +411,7 @@ namespace KNmPlfnaBD
             {
                 object[] Datos = (object[])pDataIN;
 
-                int iRetorno = com.GenerarRMT(Datos);
-
-                return iRetorno;
+                return com.GenerarRMT(Datos);
             }
             catch (System.ServiceModel.FaultException ex)
             { throw new COMException(ex.Message); }
